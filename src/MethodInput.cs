@@ -1,0 +1,7 @@
+namespace PrileTor.ICRUDS.Standard
+{
+    public class MethodInput
+    {
+        public string Target { get; set; }
+    }
+}
