@@ -3,7 +3,9 @@ namespace PrileTor.CRUDS.Repository.Standard
     using System;
     using System.Collections.Generic;
     using System.Data.Entity;
+    using System.Data.Entity.Infrastructure;
     using System.Linq;
+    using System.Linq.Expressions;
     using System.Reflection;
     using PrileTor.ICRUDS.Standard;
 
@@ -52,6 +54,15 @@ namespace PrileTor.CRUDS.Repository.Standard
 
         protected virtual IOrderedQueryable<T> SortRecords(IQueryable<T> query, SearchInput queryObject = null)
         {
+            var method = "OrderBy";
+            foreach (var keyMember in ((IObjectContextAdapter)this.context).ObjectContext.CreateObjectSet<T>().EntitySet.ElementType.KeyMembers)
+            {
+                var parameter = Expression.Parameter(typeof(T));
+                var keySelector = Expression.Lambda(Expression.Property(parameter, keyMember.Name), parameter);
+                query = query.Provider.CreateQuery<T>(Expression.Call(typeof(Queryable), method, new[] { typeof(T), keySelector.ReturnType }, query.Expression, Expression.Quote(keySelector)));
+                method = "ThenBy";
+            }
+
             return (IOrderedQueryable<T>)query;
         }
 
@@ -175,7 +186,7 @@ namespace PrileTor.CRUDS.Repository.Standard
             if (context.SaveChanges() > 0)
             {
                 contentObjectDelete = this.PostDelete(contentObjectDelete);
-                return contentObject;
+                return contentObjectDelete;
             }
 
             return null;

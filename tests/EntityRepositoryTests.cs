@@ -4,6 +4,7 @@ namespace Tests
     using System.Data.SQLite;
     using System.Linq;
     using Example;
+    using PrileTor.CRUDS.Repository.Standard;
     using PrileTor.ICRUDS.Standard;
     using Xunit;
 
@@ -78,6 +79,7 @@ namespace Tests
                 Seed(connection, "Saw", "Hammer", "Drill");
 
                 Assert.Equal(new[] { "Saw" }, Names(Repository(connection).List(new SearchInput { size = 2, page = 2 })));
+                Assert.Equal(new[] { "Drill" }, Names(new EntityRepository<Product>(new ExampleContext(connection)).List(new SearchInput { size = 2, page = 2 })));
             }
         }
 
