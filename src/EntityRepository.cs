@@ -23,7 +23,7 @@ namespace PrileTor.CRUDS.Repository.Standard
         public delegate T MethodSearchDelegate(SearchInput inputObject, string target);
         public delegate List<T> MethodSearchListDelegate(SearchInput inputObject, string target);
         public delegate T ReadDelegate(object key);
-        public delegate T UpdateDelegate(T contenObject);
+        public delegate T UpdateDelegate(T contentObject);
         protected DbContext context;
 
         protected DbSet<T> entitySet;
