@@ -231,11 +231,11 @@ namespace PrileTor.CRUDS.Repository.Standard
                 }
             }
 
-            var queryObject = this.SortAllRecords(query);
+            var queryObjectOrder = this.SortAllRecords(query);
 
-            if (queryObject != null)
+            if (queryObjectOrder != null)
             {
-                List<T> contentMapList = this.PostList(queryObject.ToList());
+                List<T> contentMapList = this.PostList(queryObjectOrder.ToList());
 
                 return contentMapList;
             }
